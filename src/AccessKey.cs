@@ -268,6 +268,10 @@ namespace BriroRia
 			{
 				return null;
 			}
+			finally
+			{
+				rk.Close();
+			}
 		}
 	}
 }
