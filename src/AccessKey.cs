@@ -129,9 +129,9 @@ namespace BriroRia
 			}
 			try
 			{
-				using (System.IO.FileStream _create = new System.IO.FileStream(path, System.IO.FileMode.Append))
+				using (System.IO.FileStream _stream = new System.IO.FileStream(path, System.IO.FileMode.Append))
 				{
-					using (var _sWriter = new System.IO.StreamWriter(_create, System.Text.Encoding.UTF8))
+					using (var _sWriter = new System.IO.StreamWriter(_stream, System.Text.Encoding.UTF8))
 					{
 						_sWriter.WriteLine(Environment.NewLine + DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + " " + msg);
 					}
@@ -142,9 +142,9 @@ namespace BriroRia
 				// Any failure on the first path falls back to the startup-folder file; an
 				// exception here reaches the caller.
 				path = Application.StartupPath + "\\Installlog_AccessChk.txt";
-				using (System.IO.FileStream _create = new System.IO.FileStream(path, System.IO.FileMode.Append))
+				using (System.IO.FileStream _stream = new System.IO.FileStream(path, System.IO.FileMode.Append))
 				{
-					using (var _sWriter = new System.IO.StreamWriter(_create, System.Text.Encoding.UTF8))
+					using (var _sWriter = new System.IO.StreamWriter(_stream, System.Text.Encoding.UTF8))
 					{
 						_sWriter.WriteLine(Environment.NewLine + DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + " " + msg);
 					}
@@ -197,9 +197,9 @@ namespace BriroRia
 				// Set before doInstall so later WriteLog calls target InstallLog.txt in the
 				// startup folder.
 				Vars.pslpath = Application.StartupPath;
-				var _ro = new Regfun();
+				var _regfun = new Regfun();
 				Vars.IsRepairMode = InstallMode.Install;
-				_ro.doInstall(_acadpath, _serialkey);
+				_regfun.doInstall(_acadpath, _serialkey);
 				string _menuloaded = ReadValue(Registry.CurrentUser, @"Software\QuaroLio\Settings", "MenuLoaded");
 				// A missing value or anything other than "true" counts as the first launch.
 				if (_menuloaded == null || _menuloaded != "true")
