@@ -198,7 +198,7 @@ namespace BriroRia
 				// startup folder.
 				Vars.pslpath = Application.StartupPath;
 				var _regfun = new Regfun();
-				Vars.IsRepairMode = InstallMode.Install;
+				Vars.InstallMode = InstallMode.Install;
 				_regfun.doInstall(_acadpath, _serialkey);
 				string _menuloaded = ReadValue(Registry.CurrentUser, @"Software\QuaroLio\Settings", "MenuLoaded");
 				// A missing value or anything other than "true" counts as the first launch.

@@ -12,7 +12,7 @@ namespace BriroRia
 		{
 			Program.WriteValue(Registry.CurrentUser, @"Software\QuaroLio\Settings", "CADProgram", acadpath);
 			Program.WriteValue(Registry.CurrentUser, @"Software\QuaroLio\Settings", "SerialKey", serialkey);
-			LogBL.WriteLog("Install step ran, mode " + Vars.IsRepairMode + ", CAD folder " + acadpath);
+			LogBL.WriteLog("Install step ran, mode " + Vars.InstallMode + ", CAD folder " + acadpath);
 		}
 	}
 }

@@ -8,7 +8,7 @@ namespace BriroRia
 	public static class Vars
 	{
 		public static string pslpath = string.Empty;
-		public static InstallMode IsRepairMode;
+		public static InstallMode InstallMode;
 		public static readonly bool Is64BitOperatingSystem = Environment.Is64BitOperatingSystem;
 	}
 	public enum InstallMode
